@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Browser;
 using SLXMLHttpRequest;
-using System.Windows.Messaging;
+using System.Net.Browser;
 
 namespace SLXMLHttpRequest
 {

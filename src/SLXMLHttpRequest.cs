@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Windows;
-using System.Windows.Messaging;
 using System.Net;
 using System.IO;
 using System.Threading;
