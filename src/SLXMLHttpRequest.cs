@@ -12,7 +12,7 @@ namespace SLXMLHttpRequest
     public class SLXMLHttpRequest
     {
         private const int BUFFER_SIZE = 1024;
-        public StringBuilder requestData;
+        public MemoryStream requestData;
         public byte[] BufferRead;
         public HttpWebRequest request;
         public HttpWebResponse webResponse;
@@ -23,7 +23,7 @@ namespace SLXMLHttpRequest
         public SLXMLHttpRequest() {
             this.headers = new WebHeaderCollection();
             this.BufferRead = new byte[BUFFER_SIZE];
-            this.requestData = new StringBuilder("");
+            this.requestData = new MemoryStream();
             this.request = null;
             this.streamResponse = null;
         }
@@ -129,21 +129,14 @@ namespace SLXMLHttpRequest
                 Stream responseStream = myRequestState.streamResponse;
                 // then EndRead
                 int read = responseStream.EndRead(asyncResult);
-                // Append the data as Base64 text to a StringBuilder
+                // Gather the body's bytes; they are encoded as Base64 once, when the body has ended
                 if (read > 0){
-                    // Each chunk is encoded on its own, so a chunk whose length isn't a multiple
-                    // of 3 adds padding mid-string; a 1024-byte read gives 1368 characters ending
-                    // in "=".
-                    string text1 = Convert.ToBase64String(myRequestState.BufferRead, 0, read);
-                    myRequestState.requestData.Append(text1);
+                    myRequestState.requestData.Write(myRequestState.BufferRead, 0, read);
                     responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), (object)myRequestState);
                 }else{
-                    // An empty body leaves responseText unchanged from its previous value.
-                    if (myRequestState.requestData.Length > 1){
-                        string responseData = myRequestState.requestData.ToString();
-                        myRequestState.responseText = responseData;
-                        myRequestState.requestData.Clear();
-                    }
+                    string responseData = Convert.ToBase64String(myRequestState.requestData.ToArray());
+                    myRequestState.responseText = responseData;
+                    myRequestState.requestData.SetLength(0);
                     responseStream.Close();
                     // allDone is static and is never reset here, so it stays signalled after the
                     // first completed request across all instances.

@@ -70,6 +70,29 @@ public class RequestTests : IDisposable
     }
 
     [Fact]
+    public async Task ResponseTextDecodesToTheWholeBodyAndIsEmptyForAnEmptyOne()
+    {
+        dynamic request = HtmlPage.CreateObject("SLXMLHttpRequest");
+        var called = new SemaphoreSlim(0);
+        request.onreadystatechange = Signal(called);
+        byte[] body = new byte[3000];
+        new Random(1).NextBytes(body);
+        request.open("GET", root + "big");
+        Task<HttpListenerRequest> served = Serve(body[..1000], body[1000..]);
+        request.send();
+        await served;
+        Assert.True(called.Wait(10000));
+        Assert.Equal(body, Convert.FromBase64String((string)request.responseText));
+
+        request.open("GET", root + "empty");
+        served = Serve();
+        request.send();
+        await served;
+        Assert.True(called.Wait(10000));
+        Assert.Equal("", (string)request.responseText);
+    }
+
+    [Fact]
     public async Task RelativeUrlResolvesAgainstThePageHost()
     {
         dynamic request = HtmlPage.CreateObject("SLXMLHttpRequest");
