@@ -69,6 +69,7 @@ namespace SLXMLHttpRequest
         [ScriptableMember]
         public void abort(string header, string value)
         {
+            request.Abort();
         }
 
         public static ManualResetEvent allDone = new ManualResetEvent(false);

@@ -93,6 +93,23 @@ public class RequestTests : IDisposable
     }
 
     [Fact]
+    public async Task AbortKeepsALaterResponseFromThePage()
+    {
+        dynamic request = HtmlPage.CreateObject("SLXMLHttpRequest");
+        var called = new SemaphoreSlim(0);
+        request.onreadystatechange = Signal(called);
+        request.open("GET", root + "slow");
+        Task<HttpListenerContext> held = server.GetContextAsync();
+        request.send();
+        HttpListenerContext context = await held;
+        Exception thrown = Record.Exception(() => { request.abort(null, null); });
+        if (thrown != null) Assert.Equal(WebExceptionStatus.RequestCanceled, Assert.IsType<WebException>(thrown).Status);
+        try { context.Response.Close(Encoding.ASCII.GetBytes("late"), false); } catch (HttpListenerException) { } // the page has gone
+        Assert.False(called.Wait(1000));
+        Assert.True(request.readyState < 4);
+    }
+
+    [Fact]
     public async Task RelativeUrlResolvesAgainstThePageHost()
     {
         dynamic request = HtmlPage.CreateObject("SLXMLHttpRequest");
