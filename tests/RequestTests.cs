@@ -113,10 +113,13 @@ public class RequestTests : IDisposable
     public async Task RelativeUrlResolvesAgainstThePageHost()
     {
         dynamic request = HtmlPage.CreateObject("SLXMLHttpRequest");
+        var called = new SemaphoreSlim(0);
+        request.onreadystatechange = Signal(called);
         request.open("GET", "data.txt");
         Task<HttpListenerRequest> served = Serve();
         request.send();
         Assert.Equal("/data.txt", (await served).Url.AbsolutePath);
+        Assert.True(called.Wait(10000));
         Assert.Equal(root + "data.txt", (string)request.urlstring);
     }
 
