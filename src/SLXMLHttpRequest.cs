@@ -107,7 +107,13 @@ namespace SLXMLHttpRequest
             try{
                 SLXMLHttpRequest myRequestState = (SLXMLHttpRequest)asynchronousResult.AsyncState;
                 HttpWebRequest myHttpWebRequest1 = myRequestState.request;
-                myRequestState.webResponse = (HttpWebResponse)myHttpWebRequest1.EndGetResponse(asynchronousResult);
+                try{
+                    myRequestState.webResponse = (HttpWebResponse)myHttpWebRequest1.EndGetResponse(asynchronousResult);
+                }
+                catch (WebException webEx) when (webEx.Response != null){
+                    // An error status such as 404 comes as a WebException that carries the response
+                    myRequestState.webResponse = (HttpWebResponse)webEx.Response;
+                }
                 // Status is set before the body is read, but page script is only called back after
                 // the whole body has arrived.
                 myRequestState.status = (int)myRequestState.webResponse.StatusCode;

@@ -67,6 +67,15 @@ public class RequestTests : IDisposable
         Assert.Equal(("DELETE", "abc"), (seen.HttpMethod, seen.Headers["X-Token"]));
         Assert.Equal((200, 4, "aGVsbG8="), ((int)request.status, (int)request.readyState, (string)request.responseText));
         Assert.True(onUIThread);
+
+        request.open("GET", root + "missing");
+        Task<HttpListenerContext> missing = server.GetContextAsync();
+        request.send();
+        HttpListenerContext context = await missing;
+        context.Response.StatusCode = 404;
+        context.Response.Close(Encoding.ASCII.GetBytes("gone"), false);
+        Assert.True(called.Wait(10000));
+        Assert.Equal((404, "Z29uZQ=="), ((int)request.status, (string)request.responseText));
     }
 
     [Fact]
