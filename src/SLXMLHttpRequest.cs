@@ -63,7 +63,7 @@ namespace SLXMLHttpRequest
                 request.Headers[header] = headers[header];
             }
             // Must follow open; request is null until open has run.
-            request.BeginGetResponse(new AsyncCallback(RespCallback), (object)this);
+            request.BeginGetResponse(new AsyncCallback(RespCallback), this);
         }
 
         [ScriptableMember]
@@ -121,7 +121,7 @@ namespace SLXMLHttpRequest
                 myRequestState.streamResponse = responseStream;
                 // Reads are chained one 1024-byte buffer at a time; each ReadCallBack starts the
                 // next read until zero bytes are returned.
-                responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), (object)myRequestState);
+                responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), myRequestState);
             }
             catch (WebException webEx){
                 throw (webEx);
@@ -139,7 +139,7 @@ namespace SLXMLHttpRequest
                 // Gather the body's bytes; they are encoded as Base64 once, when the body has ended
                 if (read > 0){
                     myRequestState.requestData.Write(myRequestState.BufferRead, 0, read);
-                    responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), (object)myRequestState);
+                    responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), myRequestState);
                 }else{
                     string responseData = Convert.ToBase64String(myRequestState.requestData.ToArray());
                     myRequestState.responseText = responseData;
