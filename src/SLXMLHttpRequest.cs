@@ -106,9 +106,8 @@ namespace SLXMLHttpRequest
             // End the operation
             try{
                 SLXMLHttpRequest myRequestState = (SLXMLHttpRequest)asynchronousResult.AsyncState;
-                HttpWebRequest myHttpWebRequest1 = myRequestState.request;
                 try{
-                    myRequestState.webResponse = (HttpWebResponse)myHttpWebRequest1.EndGetResponse(asynchronousResult);
+                    myRequestState.webResponse = (HttpWebResponse)myRequestState.request.EndGetResponse(asynchronousResult);
                 }
                 catch (WebException webEx) when (webEx.Response != null){
                     // An error status such as 404 comes as a WebException that carries the response
