@@ -12,7 +12,7 @@ namespace SLXMLHttpRequest
     public class SLXMLHttpRequest
     {
         private const int BUFFER_SIZE = 1024;
-        public MemoryStream requestData;
+        public MemoryStream responseData;
         public byte[] BufferRead;
         public HttpWebRequest request;
         public HttpWebResponse webResponse;
@@ -23,7 +23,7 @@ namespace SLXMLHttpRequest
         public SLXMLHttpRequest() {
             this.headers = new WebHeaderCollection();
             this.BufferRead = new byte[BUFFER_SIZE];
-            this.requestData = new MemoryStream();
+            this.responseData = new MemoryStream();
             this.request = null;
             this.streamResponse = null;
         }
@@ -137,12 +137,11 @@ namespace SLXMLHttpRequest
                 int read = responseStream.EndRead(asyncResult);
                 // Gather the body's bytes; they are encoded as Base64 once, when the body has ended
                 if (read > 0){
-                    myRequestState.requestData.Write(myRequestState.BufferRead, 0, read);
+                    myRequestState.responseData.Write(myRequestState.BufferRead, 0, read);
                     responseStream.BeginRead(myRequestState.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), myRequestState);
                 }else{
-                    string responseData = Convert.ToBase64String(myRequestState.requestData.ToArray());
-                    myRequestState.responseText = responseData;
-                    myRequestState.requestData.SetLength(0);
+                    myRequestState.responseText = Convert.ToBase64String(myRequestState.responseData.ToArray());
+                    myRequestState.responseData.SetLength(0);
                     responseStream.Close();
                     // allDone is static and is never reset here, so it stays signalled after the
                     // first completed request across all instances.
